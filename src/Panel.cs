@@ -476,7 +476,7 @@ namespace MSU {
 		public IEnumerable<Point> EnumHulls() {
 			return this.EnumPos(TOP_BLIND, BOTTOM_BLIND).Where(p => !this[p].Mine && this[p].Opened && EnumNeighborPos(p).Any(pp => !this[pp].Opened)).ToList();
 		}
-		public IEnumerable<Point> EnumPos(int skipY, int trimY) {
+		public IEnumerable<Point> EnumPos(int skipY, int trimY = 0) {
 			// The skipY first rows and the trimY last rows are left out, and the count never drops
 			// below zero.
 			return Enumerable.Range(skipY, Math.Max(0, this.TrueHeight - skipY - trimY)).SelectMany(y => Enumerable.Range(0, Width).Select(x => new Point(x, y)));
