@@ -1512,6 +1512,8 @@ namespace MSU
 			GamePanel.Clear(dlg.Key.PanelLevel);
 			SetLevelMenu(dlg.Key.PanelLevel);
 			Properties.Settings.Default.Level = dlg.Key.PanelLevel.IntValue;
+			GameStrictness = dlg.Key.PanelStrictness;
+			SetStrictnessMenu();
 			Properties.Settings.Default.Strictness = dlg.Key.PanelStrictness.IntValue;
 			Properties.Settings.Default.Save();
 			ClearPanel();
