@@ -36,17 +36,13 @@ namespace MSU.Tests
 			s.Save();
 		}
 
-		public GameDriver(bool developer = false, bool attachLog = true)
+		public GameDriver(bool developer = false)
 		{
 			Form = new GameForm();
-			if (attachLog)
-			{
-				var log = new LogForm(Form);
-				log.Show();
-				ConsoleLog.TargetForm = log;
-			}
-			Form.Show();
-			Until(() => Settings.Default.GameData != string.Empty && SearchCount > 0);
+			var log = new LogForm(Form);
+			log.Show();
+			ConsoleLog.TargetForm = log;
+			AndSearch(Form.Show);
 			if (developer) Type("apteryxaustralis");
 		}
 
@@ -94,20 +90,61 @@ namespace MSU.Tests
 		}
 
 		/// <summary>
-		/// Runs an action that ends in a new hint search and waits for it.
+		/// Runs an action that ends in a new hint search and waits for it and for the saved board,
+		/// which a new game writes only once its grid has swept in.
 		/// </summary>
 		public void AndSearch(Action action)
 		{
 			var count = SearchCount;
 			action();
-			Until(() => SearchCount > count);
+			Until(() => SearchCount > count && Settings.Default.GameData != string.Empty);
 		}
 
-		private void Raise(string name, EventArgs args)
+		/// <summary>
+		/// Issues a key through the game's own dialog and returns the text it shows.
+		/// </summary>
+		public string Issue()
 		{
-			var method = typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null);
-			method.Invoke(Form, new object[] { args });
+			string key = null;
+			OnShown<SyncKeyDialog>(dialog =>
+			{
+				key = dialog.Controls["SyncKeyTextBox"].Text;
+				ClickButton(dialog, "Close");
+			});
+			Menu("Sync Key", "Issue");
+			return key;
 		}
+
+		public void Receive(string key)
+		{
+			OnShown<SyncKeyDialog>(dialog =>
+			{
+				dialog.Controls["SyncKeyTextBox"].Text = key;
+				ClickButton(dialog, "Receive");
+			});
+			AndSearch(() => Menu("Sync Key", "Receive"));
+		}
+
+		/// <summary>
+		/// Starts a known board through a sync key made for it.
+		/// </summary>
+		public void Receive(int seed, int widthIndex = 0, int level = 0, int strictness = 0)
+		{
+			var key = new SyncKey { RandomSeed = seed, PanelWidthIndex = widthIndex, PanelLevel = new Level { IntValue = level }, PanelStrictness = new Strictness { IntValue = strictness } };
+			key.Encode();
+			Receive(key.KeyValue.ToString());
+		}
+
+		/// <summary>
+		/// Raises an event of a control through its own On* method, as its input does.
+		/// </summary>
+		public static void Raise(Control control, string name, EventArgs args)
+		{
+			var method = control.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null);
+			method.Invoke(control, new object[] { args });
+		}
+
+		private void Raise(string name, EventArgs args) => Raise(Form, name, args);
 
 		public void MouseDown(Point cell) => Raise("OnMouseDown", Mouse(cell));
 		public void MouseMove(Point cell) => Raise("OnMouseMove", Mouse(cell));
@@ -151,6 +188,12 @@ namespace MSU.Tests
 		public void Menu(params string[] path) => Item(path).PerformClick();
 
 		/// <summary>
+		/// Dialogs that the game shows and never disposes; Mono's finalizer of a form with an
+		/// owner fails once the owner is gone, so Dispose disposes them.
+		/// </summary>
+		private static readonly System.Collections.Generic.List<Form> Shown = new System.Collections.Generic.List<Form>();
+
+		/// <summary>
 		/// Acts on the next shown form of type T (a modal dialog) from within its own loop.
 		/// </summary>
 		public static void OnShown<T>(Action<T> act, Func<T, bool> which = null) where T : Form
@@ -162,6 +205,7 @@ namespace MSU.Tests
 				if (form == null) return;
 				timer.Stop();
 				timer.Dispose();
+				Shown.Add(form);
 				act(form);
 			};
 			timer.Start();
@@ -190,7 +234,25 @@ namespace MSU.Tests
 			return bitmap;
 		}
 
+		/// <summary>
+		/// Inside of a cell, without its border.
+		/// </summary>
 		public static Rectangle CellRect(Point cell) => new Rectangle(cell.X * COL + 1, (cell.Y - 1) * COL + 1, COL - 1, COL - 1);
+
+		public static bool Same(Bitmap a, Bitmap b)
+		{
+			return a.Size == b.Size && Enumerable.Range(0, a.Width).All(x => Enumerable.Range(0, a.Height).All(y => a.GetPixel(x, y) == b.GetPixel(x, y)));
+		}
+
+		/// <summary>
+		/// The text of a message box, which Mono's MessageBoxForm keeps in a field of its own.
+		/// </summary>
+		public static string Message(Form box)
+		{
+			return string.Concat(box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box)));
+		}
+
+		public static void OnMessage(Action<Form> act) => OnShown<Form>(act, f => f.GetType().Name == "MessageBoxForm");
 
 		public static bool Any(Bitmap bitmap, Rectangle rect, Color color)
 		{
@@ -200,10 +262,18 @@ namespace MSU.Tests
 		public void Dispose()
 		{
 			ConsoleLog.TargetForm?.Close();
-			foreach (var form in Application.OpenForms.Cast<Form>().ToList()) form.Close();
+			foreach (var form in Application.OpenForms.Cast<Form>().Concat(Shown).ToList())
+			{
+				form.Close();
+				form.Dispose();
+			}
+			Shown.Clear();
 			Form.Dispose();
 			ConsoleLog.ClearBufferIfLogClosed();
 			ConsoleLog.MinLevel = 0;
+			// Finalizes what is left now, while its owners still stand, rather than at some later test.
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
-using MSU.Properties;
 using Xunit;
 
 namespace MSU.Tests
@@ -74,6 +73,7 @@ namespace MSU.Tests
 				ConsoleLog.FlushBuffer();
 				Assert.Equal(string.Empty, log.Controls["LogTextBox"].Text);
 				log.Close();
+				log.Dispose();
 			}
 		}
 	}
