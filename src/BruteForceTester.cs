@@ -73,18 +73,17 @@ namespace MSU
             var petalsOf = Enumerable.Range(0, size).Select(i => new List<int>()).ToArray();
             foreach (var ip in Enumerable.Range(0, this.Petals.Count))
             {
-                foreach (var pistil in this.Petals[ip].Pistils.Distinct())
+                foreach (var pistil in this.Petals[ip].Pistils)
                 {
                     petalsOf[index[pistil]].Add(ip);
                 }
             }
             var minesLeft = this.Petals.Select(p => p.Count).ToArray();
-            var cellsLeft = this.Petals.Select(p => p.Pistils.Distinct().Count()).ToArray();
+            var cellsLeft = this.Petals.Select(p => p.Pistils.Count).ToArray();
             var layout = new bool[size];
-            var undecided = size;
 
             // Sets pistil i and returns false as soon as a petal cannot be met any more; the
-            // counts are changed either way, so Unset must follow.
+            // counts are changed either way, so unset must follow.
             bool set(int i, bool mine)
             {
                 var ok = true;
@@ -119,8 +118,7 @@ namespace MSU
                         this.Layouts.Add((bool[])layout.Clone());
                         return false;
                     }
-                    if (!this.SeenMine.All(s => s) || !this.SeenBlank.All(s => s)) return false;
-                    return true;
+                    return this.SeenMine.All(s => s) && this.SeenBlank.All(s => s);
                 }
                 foreach (var mine in new[] { false, true })
                 {

@@ -340,7 +340,7 @@ namespace MSU.Tests
 				game.Menu("Give Up");
 				Assert.Equal(string.Empty, Settings.Default.GameData);
 				Assert.False(game.Item("Give Up").Enabled);
-				GameJobTests.AssertMarked(game.Shot(), board, clues);
+				AssertMarked(game.Shot(), board, clues);
 			}
 		}
 
