@@ -101,7 +101,7 @@ namespace MSU.Tests
 		}
 
 		/// <summary>
-		/// Issues a key through the game's own dialog and returns the text it shows.
+		/// Issues a key through the game's own dialog, copies it and returns the text it shows.
 		/// </summary>
 		public string Issue()
 		{
@@ -109,6 +109,7 @@ namespace MSU.Tests
 			OnShown<SyncKeyDialog>(dialog =>
 			{
 				key = dialog.Controls["SyncKeyTextBox"].Text;
+				ClickButton(dialog, "Copy");
 				ClickButton(dialog, "Close");
 			});
 			Menu("Sync Key", "Issue");

@@ -270,17 +270,9 @@ namespace MSU.Tests
 			using (var game = new GameDriver())
 			{
 				Assert.True(game.Item("Sync Key", "Issue").Enabled);
-				string key = null, copied = null;
-				GameDriver.OnShown<SyncKeyDialog>(dialog =>
-				{
-					key = dialog.Controls["SyncKeyTextBox"].Text;
-					GameDriver.ClickButton(dialog, "Copy");
-					copied = Clipboard.GetText();
-					GameDriver.ClickButton(dialog, "Close");
-				});
-				game.Menu("Sync Key", "Issue");
+				var key = game.Issue();
 				Assert.Matches(@"^\d{3}( \d{3})*$", key);
-				Assert.Equal(key, copied);
+				Assert.Equal(key, Clipboard.GetText());
 				var decoded = new SyncKey { KeyValue = long.Parse(key.Replace(" ", string.Empty)) };
 				Assert.True(decoded.Decode(false));
 				Assert.Equal(game.Board().RandomSeed, decoded.RandomSeed);
