@@ -48,14 +48,17 @@ namespace MSU.Tests
 
 		public string LogText => ConsoleLog.TargetForm?.Controls["LogTextBox"].Text ?? string.Empty;
 		public int SearchCount => Regex.Matches(LogText, "BruteForceGroup ").Count;
-		public int Height => Settings.Default.PanelWidth + Settings.Default.PanelWidth / 2 + 2;
+		/// <summary>
+		/// The visible rows of a board this wide, as GameForm.GetPanelHeight gives them.
+		/// </summary>
+		public static int HeightOf(int width) => width + width / 2 + 2;
 
 		/// <summary>
 		/// The board as last saved.
 		/// </summary>
 		public Panel Board()
 		{
-			var panel = new Panel(Settings.Default.PanelWidth, Height, new Level { IntValue = Settings.Default.Level });
+			var panel = new Panel(Settings.Default.PanelWidth, HeightOf(Settings.Default.PanelWidth), new Level { IntValue = Settings.Default.Level });
 			Assert.True(panel.Deserialize(Settings.Default.GameData));
 			return panel;
 		}

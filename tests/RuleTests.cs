@@ -15,7 +15,7 @@ namespace MSU.Tests
 	{
 		private static Panel Generated(int level, int seed, int width = 10)
 		{
-			var panel = new Panel(width, width + width / 2 + 2, new Level { IntValue = level }) { RandomSeed = seed };
+			var panel = new Panel(width, GameDriver.HeightOf(width), new Level { IntValue = level }) { RandomSeed = seed };
 			panel.GenerateRows(CancellationToken.None);
 			return panel;
 		}
@@ -223,7 +223,8 @@ namespace MSU.Tests
 					GameDriver.Raise(box, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0));
 					GameDriver.ClickButton(log, "Mark");
 					var shot = game.Shot();
-					return game.Board().EnumPos(1).Where(p => p.Y <= game.Height && plain.GetPixel(p.X * GameDriver.COL + 16, (p.Y - 1) * GameDriver.COL + 16) != shot.GetPixel(p.X * GameDriver.COL + 16, (p.Y - 1) * GameDriver.COL + 16)).ToList();
+					var board = game.Board();
+					return board.EnumPos(1).Where(p => p.Y <= board.Height && plain.GetPixel(p.X * GameDriver.COL + 16, (p.Y - 1) * GameDriver.COL + 16) != shot.GetPixel(p.X * GameDriver.COL + 16, (p.Y - 1) * GameDriver.COL + 16)).ToList();
 				}
 				box.Select(0, box.Text.IndexOf("next"));
 				Assert.Equal(new[] { new Point(1, 3), new Point(3, 4) }, marked());
