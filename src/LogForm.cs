@@ -30,7 +30,7 @@ namespace MSU
 
 		private void LogForm_Resize(object sender, EventArgs e)
 		{
-			ClearButton.Left = MarkButton.Left = Width - ClearButtonMarginR - ClearButton.Width;
+			if(ClearButtonMarginR != 0) ClearButton.Left = MarkButton.Left = Width - ClearButtonMarginR - ClearButton.Width;
 			ShowClearButton();
 		}
 

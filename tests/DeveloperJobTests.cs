@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using MSU.Properties;
 using Xunit;
@@ -216,11 +217,18 @@ namespace MSU.Tests
 				Assert.True(log.Visible);
 				var box = (TextBox)log.Controls["LogTextBox"];
 				Assert.Contains("[M]", box.Text);
+				Assert.All(new[] { "ClearButton", "MarkButton" }, name => Assert.True(log.ClientRectangle.Contains(log.Controls[name].Bounds), name));
 
 				game.AndSearch(() => game.Click(GameDriver.Openable(game.Board(), false).First()));
-				Assert.Matches(@"Open (\(\d+,\d+\))+", box.Text);
 				Assert.Matches(@"BruteForceGroup [\d.]+ms (clue:|■)", box.Text);
+				var open = Regex.Match(box.Text, @"Open \((\d+),(\d+)\)");
+				Assert.True(open.Success);
+				var center = new Point(int.Parse(open.Groups[1].Value) * GameDriver.COL + 16, (int.Parse(open.Groups[2].Value) - 1) * GameDriver.COL + 16);
+				var plain = game.Shot().GetPixel(center.X, center.Y);
+				box.Select(open.Index + 2, 0);
 				GameDriver.Raise(box, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0));
+				GameDriver.ClickButton(log, "Mark");
+				Assert.NotEqual(plain, game.Shot().GetPixel(center.X, center.Y));
 				GameDriver.ClickButton(log, "Clear");
 				Assert.Equal(string.Empty, box.Text);
 

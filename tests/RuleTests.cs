@@ -208,7 +208,7 @@ namespace MSU.Tests
 		}
 
 		[Fact]
-		public void MarkTakesTheCellsOfTheSelectionOrOfTheCaretLine()
+		public void MarkTakesTheCellsOfTheSelectionWithTwoWholeNumbers()
 		{
 			GameDriver.Defaults();
 			using (var game = new GameDriver(developer: true))
@@ -218,18 +218,13 @@ namespace MSU.Tests
 				box.Clear();
 				log.AddLog("x (1,3) (2,-1) (a,4) ( 3 , 4)\r\nnext (5,5)\r\n");
 				var plain = game.Shot();
-				List<Point> marked()
-				{
-					GameDriver.Raise(box, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0));
-					GameDriver.ClickButton(log, "Mark");
-					var shot = game.Shot();
-					var board = game.Board();
-					return board.EnumPos(1).Where(p => p.Y <= board.Height && plain.GetPixel(p.X * GameDriver.COL + 16, (p.Y - 1) * GameDriver.COL + 16) != shot.GetPixel(p.X * GameDriver.COL + 16, (p.Y - 1) * GameDriver.COL + 16)).ToList();
-				}
 				box.Select(0, box.Text.IndexOf("next"));
-				Assert.Equal(new[] { new Point(1, 3), new Point(3, 4) }, marked());
-				box.Select(box.Text.IndexOf("next") + 2, 0);
-				Assert.Equal(new[] { new Point(5, 5) }, marked());
+				GameDriver.Raise(box, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0));
+				GameDriver.ClickButton(log, "Mark");
+				var shot = game.Shot();
+				var board = game.Board();
+				var marked = board.EnumPos(1).Where(p => p.Y <= board.Height && plain.GetPixel(p.X * GameDriver.COL + 16, (p.Y - 1) * GameDriver.COL + 16) != shot.GetPixel(p.X * GameDriver.COL + 16, (p.Y - 1) * GameDriver.COL + 16));
+				Assert.Equal(new[] { new Point(1, 3), new Point(3, 4) }, marked);
 			}
 		}
 	}
