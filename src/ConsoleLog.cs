@@ -5,7 +5,7 @@ namespace MSU
 {
 	/// <summary>
 	/// Collects log text from any thread and hands it to the open LogForm when flushed on the UI
-	/// thread. Text below MinLevel is dropped.
+	/// thread; text written on the UI thread flushes at once. Text below MinLevel is dropped.
 	/// </summary>
 	public static class ConsoleLog
 	{
@@ -22,6 +22,7 @@ namespace MSU
 		{
 			if (level < MinLevel) return;
 			lock (Buffer) Buffer.Append(message);
+			if (TargetForm?.InvokeRequired == false) FlushBuffer();
 		}
 
 		public static void WriteLine(string message, int level = 0)

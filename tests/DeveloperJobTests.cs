@@ -73,7 +73,6 @@ namespace MSU.Tests
 				game.Receive(11, level: 1);
 				Assert.Contains("Add Hard", game.LogText);
 				game.Menu("Auto Open");
-				ConsoleLog.FlushBuffer();
 				Assert.Matches(@"Easy Blank  \(\d+,\d+\)", game.LogText);
 				Assert.Matches(@"Hard (Mine|Blank) \(\d+,\d+\)", game.LogText);
 			}
@@ -211,12 +210,12 @@ namespace MSU.Tests
 			GameDriver.Defaults();
 			using (var game = new GameDriver(developer: true))
 			{
+				Assert.Contains("[M]", game.LogText);
 				ConsoleLog.TargetForm.Close();
 				game.Menu("Open Log");
 				var log = ConsoleLog.TargetForm;
 				Assert.True(log.Visible);
 				var box = (TextBox)log.Controls["LogTextBox"];
-				Assert.Contains("[M]", box.Text);
 				Assert.All(new[] { "ClearButton", "MarkButton" }, name => Assert.True(log.ClientRectangle.Contains(log.Controls[name].Bounds), name));
 
 				game.AndSearch(() => game.Click(GameDriver.Openable(game.Board(), false).First()));

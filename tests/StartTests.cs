@@ -63,6 +63,13 @@ namespace MSU.Tests
 				Assert.Contains("per board", text);
 				Assert.DoesNotContain("detail", text);
 
+				var worker = new System.Threading.Thread(() => ConsoleLog.WriteLine("from a worker"));
+				worker.Start();
+				worker.Join();
+				Assert.DoesNotContain("from a worker", log.Controls["LogTextBox"].Text);
+				ConsoleLog.WriteLine("from the window's thread");
+				Assert.Matches(@"from a worker\s+from the window's thread\s*$", log.Controls["LogTextBox"].Text);
+
 				log.Close();
 				Assert.Null(ConsoleLog.TargetForm);
 				ConsoleLog.WriteLine("while closed");
