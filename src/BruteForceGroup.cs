@@ -229,7 +229,7 @@ namespace MSU
                     pattermMineD[i] += p.Value[i] ? 1ul : 0ul;
                 }
             }
-            var pattermMines = pattermMineD.Distinct().ToArray();
+            var pattermMines = (pattermMineD ?? new ulong[0]).Distinct().ToArray();
             // A single distinct layout gives null, just as no layouts would.
             if (pattermMines.Length < 2)
             {

@@ -167,6 +167,7 @@ namespace MSU
 		private SoundRepeater BombRepeater = null;
 		private SoundRepeater ScoreRepeater = null;
 		private Queue<SoundPlayer> SoundQueue = null;
+		private readonly object SoundLock = new object();
 
 		private LogForm GameLogForm = null;
 
@@ -488,7 +489,7 @@ namespace MSU
 					{
 						OpeningCells.AddGroup(CursorPos);
 						PlaySound(SelectPlayer);
-						DrawCell(CreateGraphics(), CursorPos);
+						using (var graphics = CreateGraphics()) DrawCell(graphics, CursorPos);
 					}
 		}
 
@@ -617,14 +618,14 @@ namespace MSU
 
 			// マウスのドラッグを開始させるのは、
 			// 開栓可のマスをクリックした時のみ
-			MouseDragged = true;
 			Point? pos = ClientToPanelPos(e.X, e.Y);
 			if (!pos.HasValue || GamePanel[pos.Value].Opened || !GamePanel.ExistNeighborOpens(pos.Value))
 				return;
+			MouseDragged = true;
 			CursorPos = pos.Value;
 			PlaySound(SelectPlayer);
 			OpeningCells.AddGroup(pos.Value);
-			DrawCell(CreateGraphics(), pos.Value);
+			using (var graphics = CreateGraphics()) DrawCell(graphics, pos.Value);
 		}
 
 		private void GameForm_MouseMove(object sender, MouseEventArgs e)
@@ -658,7 +659,7 @@ namespace MSU
 			CursorPos = pos.Value;
 			PlaySound(SelectPlayer);
 			OpeningCells.Add(pos.Value);
-			DrawCell(CreateGraphics(), pos.Value);
+			using (var graphics = CreateGraphics()) DrawCell(graphics, pos.Value);
 		}
 
 		private void GameForm_MouseUp(object sender, MouseEventArgs e)
@@ -704,7 +705,7 @@ namespace MSU
 			int my = y % ROW_HEIGHT;
 			// Clicks on the grid line or the DRAGG_MARGIN strip next to it are ignored, so
 			// diagonal drags do not pick up neighbours.
-			if (mx < GRID_WIDTH + DRAGG_MARGIN || CELL_WIDTH <= mx || my < GRID_WIDTH + DRAGG_MARGIN || CELL_HEIGHT < my)
+			if (mx < GRID_WIDTH + DRAGG_MARGIN || CELL_WIDTH <= mx || my < GRID_WIDTH + DRAGG_MARGIN || CELL_HEIGHT <= my)
 				return null;
 
 			// Screen row 0 maps to panel row 1.
@@ -1245,7 +1246,10 @@ namespace MSU
 			var image = new Bitmap(filePath);
 			// Only images exactly the size of the client area are shown.
 			if (image.Size != ClientSize)
+			{
+				image.Dispose();
 				return;
+			}
 			Caption = new CaptionInfo { Image = image, Text = null, Interval = Properties.Settings.Default.CaptionIntervalSec };
 			CaptionTimer.Interval = Caption.Interval * 1000;
 			CaptionTimer.Start();
@@ -1886,7 +1890,7 @@ namespace MSU
 			// Drawing is skipped while the board is locked or over, but the visibility flag is
 			// still updated.
 			if (!GameOver && !GiveUped && !OperationDisabled)
-				DrawCell(CreateGraphics(), CursorPos);
+				using (var graphics = CreateGraphics()) DrawCell(graphics, CursorPos);
 			if (visibility)
 			{
 				CursorTimer.Interval = CURSOR_MS;
@@ -1906,15 +1910,16 @@ namespace MSU
 		{
 			if (Properties.Settings.Default.Silent)
 				return;
-			if (SoundQueue != null) {
+			lock (SoundLock) if (SoundQueue != null) {
 				SoundQueue.Enqueue(player);
 			} else {
 				SoundQueue = new Queue<SoundPlayer>();
 				SoundQueue.Enqueue(player);
 				// One background task drains the queue with PlaySync, so sounds play in order
 				// without overlapping. The queue is set to null when it empties, and the next call
-				// starts a new task.
-				Task.Run(() => { while (SoundQueue.Any()) SoundQueue.Dequeue().PlaySync(); SoundQueue = null; });
+				// starts a new task. The lock keeps a sound from being queued between the task's last
+				// check and that reset.
+				Task.Run(() => { while (true) { SoundPlayer next; lock (SoundLock) { if (!SoundQueue.Any()) { SoundQueue = null; return; } next = SoundQueue.Dequeue(); } next.PlaySync(); } });
 			}
 		}
 

@@ -159,7 +159,7 @@ namespace MSU
 				var rgbargs = args[2].Split(INTEGER_SPLITTER);
 				if(rgbargs.Length != 3) return;
 				// int.MinValue marks an unparsable or out-of-range entry.
-				var rgbargi = rgbargs.Select(v => int.TryParse(v, out var _vi) && 0<_vi && _vi<256 ? _vi : int.MinValue).ToArray();
+				var rgbargi = rgbargs.Select(v => int.TryParse(v, out var _vi) && 0<=_vi && _vi<256 ? _vi : int.MinValue).ToArray();
 				if(rgbargi.Any(vi => vi == int.MinValue)) return;
 				var _MiddleAngles = args[3].Split(INTEGER_SPLITTER)
 					.Select(ma => int.TryParse(ma, out var _mi) && 0 <= _mi && _mi < 360 ? _mi : int.MinValue).ToList();

@@ -133,7 +133,8 @@ namespace MSU {
 				list.Add(b);
 			}
 
-			using (ICryptoTransform encryptor = MakeAes().CreateEncryptor()) {
+			using (var aes = MakeAes())
+			using (ICryptoTransform encryptor = aes.CreateEncryptor()) {
 				return Convert.ToBase64String(encryptor.TransformFinalBlock(list.ToArray(), 0, list.Count));
 			}
 		}
@@ -145,9 +146,10 @@ namespace MSU {
 			byte[] cipherText;
 			try { cipherText = Convert.FromBase64String(serialized); } catch (FormatException) { return false; }
 			byte[] plain;
-			// A ciphertext that is valid Base64 but fails to decrypt or unpad is not caught here
-			// and throws.
-			using (ICryptoTransform decrypt = MakeAes().CreateDecryptor()) plain = decrypt.TransformFinalBlock(cipherText, 0, cipherText.Length);
+			// A ciphertext that is valid Base64 but fails to decrypt or unpad is rejected too; Mono
+			// throws ArgumentException for a length that is not a whole number of blocks.
+			try { using (var aes = MakeAes()) using (ICryptoTransform decrypt = aes.CreateDecryptor()) plain = decrypt.TransformFinalBlock(cipherText, 0, cipherText.Length); }
+			catch (CryptographicException) { return false; } catch (ArgumentException) { return false; }
 			Queue<bool> bitQueue = new Queue<bool>();
 			foreach (var b in plain) {
 				byte value = b;

@@ -126,6 +126,15 @@ namespace MSU.Tests
 				Assert.Equal(data, Settings.Default.GameData);
 				Assert.True(GameDriver.Same(before, game.Shot()));
 			}
+			// A truncated save is still Base64 but no longer decrypts: a new board is dealt.
+			var truncated = data.Substring(0, 24);
+			Settings.Default.GameData = truncated;
+			Settings.Default.Save();
+			using (var game = new GameDriver())
+			{
+				GameDriver.Until(() => Settings.Default.GameData != truncated);
+				game.Board();
+			}
 		}
 
 		[Fact]

@@ -98,6 +98,7 @@ namespace MSU.Tests
 
 			Assert.False(copy.Deserialize(string.Empty));
 			Assert.False(copy.Deserialize("not a save!"));
+			Assert.False(copy.Deserialize(System.Convert.ToBase64String(new byte[16])));
 			Assert.False(copy.Deserialize(new Panel(8, 14, new Level()).Serialize()));
 		}
 
@@ -125,7 +126,7 @@ namespace MSU.Tests
 
 			Assert.False(new LayerSet("265 7").Available);
 			Assert.False(new LayerSet("265 x " + copy.LayerList[0].Serialize()).Available);
-			Assert.False(new LayerSet("265 7 0:80:0,100,92:0,0:-80,0_103,0").Available);
+			Assert.False(new LayerSet("265 7 0:80:256,100,92:0,0:-80,0_103,0").Available);
 		}
 
 		[Fact]
