@@ -753,27 +753,27 @@ namespace MSU
 						ClueList = new List<Point> { ClueList[new Random().Next(ClueList.Count)] };
 					else if (AutoPlayMode == AutoPlayModes.Series)
 					{
-						var nCue = ClueList.ToList();
-						var nGroup = new List<List<Point>>();
-						while (nCue.Any())
+						var remainClues = ClueList.ToList();
+						var groups = new List<List<Point>>();
+						while (remainClues.Any())
 						{
-							var group = new List<Point>() { nCue.First() };
-							nGroup.Add(group);
-							nCue.RemoveAt(0);
+							var group = new List<Point>() { remainClues.First() };
+							groups.Add(group);
+							remainClues.RemoveAt(0);
 							while (true)
 							{
 								// Collects the clues that touch any clue already in the group
 								// horizontally or vertically. Repeating this until nothing is
 								// added gives one connected series.
-								var cluesForAdd = nCue.Where(c => group.Any(g => (g.X == c.X && Math.Abs(g.Y - c.Y) == 1) || (g.Y == c.Y && Math.Abs(g.X - c.X) == 1))).ToList();
+								var cluesForAdd = remainClues.Where(c => group.Any(g => (g.X == c.X && Math.Abs(g.Y - c.Y) == 1) || (g.Y == c.Y && Math.Abs(g.X - c.X) == 1))).ToList();
 								if (!cluesForAdd.Any())
 									break;
 								group.AddRange(cluesForAdd);
-								nCue.RemoveAll(r => cluesForAdd.Contains(r));
+								remainClues.RemoveAll(r => cluesForAdd.Contains(r));
 							}
 						}
 						// Plays the largest series first; on ties, the one reaching highest.
-						ClueList = nGroup.OrderByDescending(c => c.Count).ThenBy(c => c.Min(p => p.Y)).First();
+						ClueList = groups.OrderByDescending(c => c.Count).ThenBy(c => c.Min(p => p.Y)).First();
 					}
 					ShowClues();
 				}
@@ -860,29 +860,29 @@ namespace MSU
 			{
 				foreach (Point openedPos in openedPosList)
 				{
-					var x = GameBruteForceGroup.GetPossiblePattern(openedPos);
+					var possiblePattern = GameBruteForceGroup.GetPossiblePattern(openedPos);
 					ConsoleLog.WriteSplitter();
-					if (x != null && x.ContainsKey(openedPos))
+					if (possiblePattern != null && possiblePattern.ContainsKey(openedPos))
 					{
-						bool[] minesForOpen = x[openedPos];
+						bool[] minesForOpen = possiblePattern[openedPos];
 						// Two distinct values mean the cell is a mine in some consistent patterns
 						// and not in others. Opening it is a guess, so NoSloppy shows the patterns
 						// instead of opening.
 						if (minesForOpen.Distinct().Count() == 2)
 						{
-							IEnumerable<int> lp(bool mine) { return Enumerable.Range(0, minesForOpen.Length).Where(i => minesForOpen[i] == mine); };
+							IEnumerable<int> patternIndexes(bool mine) { return Enumerable.Range(0, minesForOpen.Length).Where(i => minesForOpen[i] == mine); };
 							// Puts the patterns in which the opened cell is a mine first. Index 0
 							// is therefore always a pattern that kills the player, and it is the
 							// one fixed by PossiblePatternTimer_Tick.
-							int[] sortedIndexes = lp(true).Concat(lp(false)).ToArray();
+							int[] sortedIndexes = patternIndexes(true).Concat(patternIndexes(false)).ToArray();
 							// Appends one false entry per cell so that the blink cycle has an
 							// empty frame.
-							bool[] lq(KeyValuePair<Point, bool[]> pd) { return sortedIndexes.Select(i => pd.Value[i]).Concat(new bool[] { false }).ToArray(); };
-							PossiblePatternDict = x.ToDictionary(pd => pd.Key, lq);
+							bool[] sortPattern(KeyValuePair<Point, bool[]> pd) { return sortedIndexes.Select(i => pd.Value[i]).Concat(new bool[] { false }).ToArray(); };
+							PossiblePatternDict = possiblePattern.ToDictionary(pd => pd.Key, sortPattern);
 							// Two ticks per pattern column, plus the fixed blinks. With 2 patterns
 							// plus the blank (length 3), this gives 2*3+12 = 18 ticks.
 							PatternBlinkCounter = POSSIBLE_PATTERN_BLINK_COUNT * (PossiblePatternDict.First().Value.Length) + FIX_PATTERN_BLINK_COUNT;
-							PossibleTriggerList = x.Select(d => d.Key).Intersect(openedPosList).ToList();
+							PossibleTriggerList = possiblePattern.Select(d => d.Key).Intersect(openedPosList).ToList();
 							PossiblePatternTimer.Interval = 10;
 							PossiblePatternTimer.Start();
 							// Null tells OpenCells to open nothing. The blinking timer takes over
@@ -962,7 +962,7 @@ namespace MSU
 			Random rd = new Random();
 			foreach (int y in Enumerable.Range(1, GamePanel.Height).Reverse())
 			{
-				List<Point> sqrt = new List<Point>();
+				List<Point> rowMines = new List<Point>();
 				foreach (int x in Enumerable.Range(0, GamePanel.Width))
 				{
 					if (GamePanel[x, y].Opened)
@@ -971,7 +971,7 @@ namespace MSU
 					else if (GamePanel[x, y].Mine)
 					{
 						if (!residue[x, y])
-							sqrt.Insert(rd.Next(sqrt.Count + 1), new Point(x, y));
+							rowMines.Insert(rd.Next(rowMines.Count + 1), new Point(x, y));
 					}
 					else
 					{
@@ -981,7 +981,7 @@ namespace MSU
 						break;
 					}
 				}
-				DiggingMines.AddRange(sqrt);
+				DiggingMines.AddRange(rowMines);
 			}
 			// The board scrolls only when every unopened cell is a mine, meaning no safe cell is
 			// left, and the highest residue row is below row 3. Otherwise the state is saved and
@@ -1033,8 +1033,8 @@ namespace MSU
 
 			// Rows at or below Height+1 hold no reachable cells, so they are left out of the
 			// logged clue list.
-			var x = GameBruteForceGroup.GetAllClue().Where(c => c.Y < GamePanel.Height + 1 && !GamePanel[c].Mine).ToList();
-			string result = x.Any() ? "clue:" + String.Concat(x.Select(c => String.Format("({0},{1})", c.X, c.Y))) : "■■■■ No Clue ■■■■";
+			var clues = GameBruteForceGroup.GetAllClue().Where(c => c.Y < GamePanel.Height + 1 && !GamePanel[c].Mine).ToList();
+			string result = clues.Any() ? "clue:" + String.Concat(clues.Select(c => String.Format("({0},{1})", c.X, c.Y))) : "■■■■ No Clue ■■■■";
 
 			TimeSpan ts = DateTime.Now - start;
 			ConsoleLog.WriteLine(String.Format("BruteForceGroup {0}ms {1}", ts.TotalMilliseconds, result));
@@ -2348,12 +2348,12 @@ namespace MSU
 
 		internal static int CaptionImageNameToInt(String filePath)
 		{
-			string ns = System.IO.Path.GetFileName(filePath);
+			string fileName = System.IO.Path.GetFileName(filePath);
 			// Leading digits of the file name set the caption order. Names without leading digits
 			// sort as 0.
-			string ts = new String(ns.TakeWhile(c => Char.IsDigit(c)).ToArray());
-			int t;
-			return ts.Any() && Int32.TryParse(ts, out t) ? t : 0;
+			string digits = new String(fileName.TakeWhile(c => Char.IsDigit(c)).ToArray());
+			int number;
+			return digits.Any() && Int32.TryParse(digits, out number) ? number : 0;
 		}
 
 		/// <summary>
