@@ -39,7 +39,7 @@ namespace MSU
                 preopen();
                 if (this.PreOpenedList.Count == prevPreOpenedList.Count) return false;
                 var increasedPreopenedList = this.PreOpenedList.Except(prevPreOpenedList).OrderBy(v => v.Y).ThenBy(x => x.X);
-                ConsoleLog.WriteLine($"{caption} {string.Concat(increasedPreopenedList.Select(@as => $"({@as.X},{@as.Y})"))}");
+                ConsoleLog.WriteLine($"{caption} {string.Concat(increasedPreopenedList.Select(p => $"({p.X},{p.Y})"))}");
                 return true;
             };
             List<BruteForceTester> testerList = new List<BruteForceTester>();

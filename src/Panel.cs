@@ -279,15 +279,15 @@ namespace MSU {
 					var borderRow = CreateRow(false, false);
 					var centerX = random.Next(Width);
 					borderRow[centerX].Mine = true;
-					Action<int> spushRow = xd => {
+					Action<int> spreadMines = xd => {
 						var column = centerX + xd;
 						while (0 <= column && column < Width) {
 							borderRow[column].Mine = true;
 							column += (((column == 2 || column == Width - 3) ? 0 : random.Next(2)) + 2) * xd;
 						}
 					};
-					spushRow(-1);
-					spushRow(1);
+					spreadMines(-1);
+					spreadMines(1);
 					CellArray.Add(borderRow);
 				}
 				while (CellArray.Count < targetRow) {
